@@ -131,7 +131,7 @@ namespace ClientTool.Views
             //设置应用名名称
             this.txtAppName.Text = KeyManager.Instance.GetAppName();
             //初始化默认密码
-            if (KeyManager.Instance.GetKeyType() == DeviceEnum.CfcaKey)
+            if (KeyManager.Instance.GetKeyType() == VO.KeyEmum.CfcaKey)
             {
                 this.txtAdminPin.Password = "<default-admin-pin>";
             }

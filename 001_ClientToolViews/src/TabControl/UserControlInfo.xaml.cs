@@ -29,6 +29,7 @@ namespace ClientTool.Views.TabControl
             spEncryptNormal.DataContext = deviceStatus;
             txtSignDevID.DataContext = deviceStatus;
             txtEncryptDevID.DataContext = deviceStatus;
+            gridSeal.DataContext = axTools;
             listViewSignInfo.ItemsSource = deviceInfos;
             listViewEncryptInfo.ItemsSource = deviceInfos;
             // The index starts at 0 to match oldSelTabIndex, so no selection change fires here and

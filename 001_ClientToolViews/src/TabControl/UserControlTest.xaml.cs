@@ -3,7 +3,6 @@ using ClientTool.Modules;
 using ClientTool.ViewModels;
 using System.Windows.Controls;
 
-using Topesa.Devices;
 
 namespace ClientTool.Views.TabControl
 {

@@ -376,7 +376,7 @@ namespace ClientTool.ViewModels
                     return;
                 }
 
-                vendorName = KeyManager.Instance.GetKeyType() == KeyManager.KeyType.Longmai ? "Longmai" : "HSIC";
+                vendorName = KeyManager.Instance.GetKeyType() == VO.KeyEmum.Longmai ? "Longmai" : "HSIC";
 
                 if (authCode.Contains("XB-"))
                 {

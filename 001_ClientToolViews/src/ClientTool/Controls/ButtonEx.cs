@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace ClientTool.Controls
+{
+    public class ButtonEx : Button
+    {
+    }
+}
