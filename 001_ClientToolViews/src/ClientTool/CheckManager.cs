@@ -164,6 +164,7 @@ namespace ClientTool
                 {
                     LogHelper.WriteLog("问题项: " + getInfo.name + "原因:" + getInfo.wrongInfo + "地址:" + getInfo.name);
                     listBrowserError.Add(getInfo);
+                    result.Add("IE浏览器未启用:" + getInfo.name);
                 }
             }
             SetCheckStateFlag(3);
@@ -1055,7 +1056,7 @@ namespace ClientTool
         {
             FileInfo fileInfo = null;
             softwareInfo.value = softwareInfo.value.Replace(@"{userappdata}", @"C:\Users\Administrator\AppData\Roaming");
-            softwareInfo.value = softwareInfo.value.Replace(@"{app}", @"C:\Program Files(x86)");
+            softwareInfo.value = softwareInfo.value.Replace(@"{app}", @"C:\Program Files (x86)");
             string winDir = Environment.ExpandEnvironmentVariables("%USERPROFILE%");
             softwareInfo.value = softwareInfo.value.Replace(@"%USERPROFILE%", winDir);
             if (softwareInfo.value.Contains(@"{AppData}"))

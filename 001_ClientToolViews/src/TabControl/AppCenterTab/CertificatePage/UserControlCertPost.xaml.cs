@@ -3,11 +3,8 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
 	using ClientTool;
 	using ClientTool.Controls;
 	using ClientTool.Helper;
-	using ClientTool.Helper.OnlineBLL;
 	using ClientTool.Properties;
-	using ClientTool.SoftKeyController;
 	using ClientTool.ViewModels;
-	using ClientTool.Views.TabControl.AppCenterTab.CertificatePage.PostView;
 	using System.CodeDom.Compiler;
 	using System.Windows;
 	using System.Windows.Controls;

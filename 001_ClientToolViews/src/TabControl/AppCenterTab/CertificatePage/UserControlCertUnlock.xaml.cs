@@ -1,22 +1,13 @@
-using System.Windows;
-using System.Windows.Controls;
-using ClientTool.ViewModels;
-
 namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
 {
     /// <summary>
     /// UserControlCertUnlock.xaml 的交互逻辑
     /// </summary>
-    public partial class UserControlCertUnlock : UserControl
+    public partial class UserControlCertUnlock : UserControlBackPage
     {
         public UserControlCertUnlock()
         {
             InitializeComponent();
-        }
-
-        private void btnBack_Click(object sender, RoutedEventArgs e)
-        {
-            APPCenterModel.GetInstance().ResetTab();
         }
     }
 }

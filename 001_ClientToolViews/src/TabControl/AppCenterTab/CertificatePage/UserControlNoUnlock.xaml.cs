@@ -1,22 +1,13 @@
-using System.Windows;
-using System.Windows.Controls;
-using ClientTool.ViewModels;
-
 namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
 {
     /// <summary>
     /// UserControlNoUnlock.xaml 的交互逻辑
     /// </summary>
-    public partial class UserControlNoUnlock : UserControl
+    public partial class UserControlNoUnlock : UserControlBackPage
     {
         public UserControlNoUnlock()
         {
             InitializeComponent();
-        }
-
-        private void btnBack_Click(object sender, RoutedEventArgs e)
-        {
-            APPCenterModel.GetInstance().ResetTab();
         }
     }
 }
