@@ -46,10 +46,10 @@ namespace Security.Tests
         [Fact]
         public void InstalledCertificatesAreWhatTheKeyReaderShows()
         {
-            foreach (String line in new[] { "name=Longmai-Key", "app=APP1", "maxRetry=6", "userRetry=6" })
-            {
-                Token.Set(line.Split('=')[0], line.Split('=')[1]);
-            }
+            Token.Set("name", "Longmai-Key");
+            Token.Set("app", "APP1");
+            Token.Set("maxRetry", "6");
+            Token.Set("userRetry", "6");
             X509Certificate signCert = TestPki.Issue(Request(TopCertManager.GenCsr("Longmai")).GetPublicKey(), Subject);
             AsymmetricCipherKeyPair encKeys = TestPki.NewKeys(true);
             X509Certificate encCert = TestPki.Issue(encKeys.Public, Subject);
@@ -77,9 +77,12 @@ namespace Security.Tests
             Assert.False(TopCertManager.InstallEncCert(TestPki.B64(signCert), TestPki.B64(encCert), TestPki.ServerKeyText(signCert, TestPki.NewKeys(true).Private, "SM4").ToString()));
             Assert.Equal("", TopCertManager.toBase64(false));
         }
+    }
 
+    public class HttpHelperTests
+    {
         [Fact]
-        public void HttpHelperAnswersNetworkErrorWhereNothingListens()
+        public void AnswersNetworkErrorWhereNothingListens()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -249,8 +249,8 @@ namespace ClientTool.ViewModels
 
                 DateTime dts = Convert.ToDateTime(certNotBefore);
                 DateTime dte = Convert.ToDateTime(certNotAfter);
-                certNotBefore = dts.ToString("yyyy-MM-dd HH:mm:dd");
-                certNotAfter = dte.ToString("yyyy-MM-dd HH:mm:dd");
+                certNotBefore = dts.ToString("yyyy-MM-dd HH:mm:ss");
+                certNotAfter = dte.ToString("yyyy-MM-dd HH:mm:ss");
                 postData = "{\"certSn\":\"" + certSn + "\",\"certProjectName\":\"" + certProjectName + "\",\"certNotBefore\":\"" + certNotBefore + "\",\"certNotAfter\":\"" + certNotAfter + "\"}";
 
                 htmlRet = HttpHelper.PostDataGetHtml(url_queryCert, postData, true);
