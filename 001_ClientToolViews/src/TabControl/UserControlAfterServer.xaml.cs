@@ -30,7 +30,11 @@ namespace ClientTool.Views.TabControl
                 txtQuestion.Focus();
                 return;
             }
-            QuestionSub.GetInstance().UpdateFixState(false, question, CheckManager.GetInstance().UsedProject, "用户提交");
+            if (!QuestionSub.GetInstance().UpdateFixState(false, question, CheckManager.GetInstance().UsedProject, "用户提交"))
+            {
+                MessageBoxView.Show("提示", "提交失败，请检查网络后重试。");
+                return;
+            }
             txtQuestion.Text = string.Empty;
             MessageBoxView.Show("提示", "提交成功，感谢您的反馈。");
         }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Data;
 using ClientTool.ViewModels;
 
 namespace ClientTool.Controls.AppCenterControl
@@ -20,6 +21,15 @@ namespace ClientTool.Controls.AppCenterControl
         public void SetTabSel(int index)
         {
             tabControl.SelectedIndex = index;
+        }
+
+        private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            TabItem tab = tabControl.SelectedItem as TabItem;
+            if (tab != null)
+            {
+                pageHost.SetBinding(ContentControl.ContentProperty, new Binding((string)tab.Tag));
+            }
         }
     }
 }
