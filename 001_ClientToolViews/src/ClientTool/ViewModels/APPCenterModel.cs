@@ -512,6 +512,7 @@ namespace ClientTool.ViewModels
                 }
 
 
+                jObject = JObject.Parse(htmlRet);
                 if (jObject["code"].ToString() == "1")
                 {
                     MessageBoxView.Show("提示", "证书发证成功! 有效期: " + string.Format("{0:D}", Convert.ToDateTime(certNotBefore)) + "~" + string.Format("{0:D}", Convert.ToDateTime(certNotAfter)));

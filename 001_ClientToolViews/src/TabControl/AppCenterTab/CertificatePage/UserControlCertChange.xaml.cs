@@ -265,6 +265,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                             this.txt_PostPoneCode.Focus();
                             return;
                         }
+                        jOb = JObject.Parse(htmlRet);
                         if (jOb["code"].ToString() != "200" && jOb["code"].ToString() != "111")
                         {
                             MessageBoxView.Show("提示", "系统异常，请联系人工客服。(" + jOb["msg"].ToString() + ")", null, false, "取消", "确定");

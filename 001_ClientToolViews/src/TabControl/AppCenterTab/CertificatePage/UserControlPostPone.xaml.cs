@@ -278,6 +278,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                                 this.txt_PostPoneCode.Focus();
                                 return;
                             }
+                            json = JObject.Parse(htmlRet);
                             if (json["code"].ToString() != "200")
                             {
                                 MessageBoxView.Show("提示", "系统异常，请联系人工客服。(" + json["msg"].ToString() + ")", null, false, "取消", "确定");
@@ -331,6 +332,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                                     this.txt_PostPoneCode.Focus();
                                     return;
                                 }
+                                json = JObject.Parse(htmlRet);
                                 if (json["code"].ToString() != "200")
                                 {
                                     MessageBoxView.Show("提示", "系统异常，请联系人工客服。(" + json["msg"].ToString() + ")", null, false, "取消", "确定");
@@ -399,6 +401,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                         this.txt_PostPoneCode.Focus();
                         return;
                     }
+                    json = JObject.Parse(htmlRet);
                     if (json["code"].ToString() != "200")
                     {
                         MessageBoxView.Show("提示", "系统异常，请联系人工客服。(" + json["msg"].ToString() + ")", null, false, "取消", "确定");
