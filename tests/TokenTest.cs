@@ -9,8 +9,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// A test on a token folder of its own: an inserted key whose SKF store is "Longmai", with the
-    /// container "c1". It sets CLIENTTOOL_TOKEN, so its test classes go in the collection "token".
+    /// A test on a token folder of its own: an inserted key "Longmai GM3000" whose SKF store is
+    /// "Longmai", with the application "APP1", the container "c1" and PIN retry counts of 6.
+    /// It sets CLIENTTOOL_TOKEN, so its test classes go in the collection "token".
     /// </summary>
     public abstract class TokenTest : IDisposable
     {
@@ -22,8 +23,13 @@ namespace Security.Tests
         {
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("CLIENTTOOL_TOKEN", dir);
+            Token.Set("name", "Longmai GM3000");
+            Token.Set("app", "APP1");
             Token.Set("provider", "Longmai");
             Token.Set("container", "c1");
+            Token.Set("maxRetry", "6");
+            Token.Set("userRetry", "6");
+            Token.Set("adminRetry", "6");
         }
 
         public void Dispose()

@@ -5,7 +5,6 @@ using ClientTool;
 using ClientTool.Helper;
 using garverex.esa.pri;
 using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Utilities.Encoders;
 using Org.BouncyCastle.X509;
 using Xunit;
 
@@ -17,18 +16,13 @@ namespace Security.Tests
     [Collection("token")]
     public class CertCenterTests : TokenTest
     {
-        private static String Serial(X509Certificate cert)
-        {
-            return Hex.ToHexString(cert.SerialNumber.ToByteArray()).ToUpper();
-        }
-
         [Fact]
         public void RenewalRequestIsMadeWithTheKeysCertificateKey()
         {
             X509Certificate cert = PutSignCert(true);
 
             Assert.Equal(TestPki.B64(cert), TopCertManager.toBase64(true));
-            Assert.Equal(Serial(cert), TopCertManager.serialNumber(true));
+            Assert.Equal(TestPki.Serial(cert), TopCertManager.serialNumber(true));
             Assert.Equal("", TopCertManager.toBase64(false));
             Assert.Equal(cert.GetPublicKey(), Request(TopCertManager.GenCsrByCert(true)).GetPublicKey());
         }
@@ -46,10 +40,6 @@ namespace Security.Tests
         [Fact]
         public void InstalledCertificatesAreWhatTheKeyReaderShows()
         {
-            Token.Set("name", "Longmai-Key");
-            Token.Set("app", "APP1");
-            Token.Set("maxRetry", "6");
-            Token.Set("userRetry", "6");
             X509Certificate signCert = TestPki.Issue(Request(TopCertManager.GenCsr("Longmai")).GetPublicKey(), Subject);
             AsymmetricCipherKeyPair encKeys = TestPki.NewKeys(true);
             X509Certificate encCert = TestPki.Issue(encKeys.Public, Subject);
@@ -59,9 +49,9 @@ namespace Security.Tests
 
             KeyManager.Instance.CloseDevice();
             Assert.Equal(0u, KeyManager.Instance.OpenDevice());
-            Assert.Equal(Serial(signCert), KeyManager.Instance.KeyReader.GetCASerialNumber(true));
-            Assert.Equal(Serial(encCert), KeyManager.Instance.KeyReader.GetCASerialNumber(false));
-            Assert.Equal(Serial(encCert), TopCertManager.serialNumber(false));
+            Assert.Equal(TestPki.Serial(signCert), KeyManager.Instance.KeyReader.GetCASerialNumber(true));
+            Assert.Equal(TestPki.Serial(encCert), KeyManager.Instance.KeyReader.GetCASerialNumber(false));
+            Assert.Equal(TestPki.Serial(encCert), TopCertManager.serialNumber(false));
             KeyManager.Instance.CloseDevice();
         }
 

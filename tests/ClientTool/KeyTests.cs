@@ -16,15 +16,10 @@ namespace Security.Tests
     {
         public KeyTests()
         {
-            Token.Set("name", "Longmai GM3000");
             Token.Set("label", "测试Key");
             Token.Set("serial", "SN0001");
-            Token.Set("app", "APP1");
             Token.Set("userPin", "111111");
             Token.Set("adminPin", "888888");
-            Token.Set("maxRetry", "6");
-            Token.Set("userRetry", "6");
-            Token.Set("adminRetry", "6");
         }
 
         private static KeyReaderBase Open()
