@@ -138,7 +138,7 @@ namespace garverex.esa.pri
         private static JMCertInfo certInfo(X509Certificate cert)
         {
             String file = new String[] { "sign.cer", "enc.cer" }
-                .FirstOrDefault(f => tokenCert(f) != null && tokenCert(f).GetPublicKey().Equals(cert.GetPublicKey()));
+                .FirstOrDefault(f => cert.GetPublicKey().Equals(tokenCert(f)?.GetPublicKey()));
             var info = new JMCertInfo { cert = new JMCert { b64 = InnerUtil.b64Enc(cert.GetEncoded()) } };
             if (file != null)
             {
@@ -213,8 +213,11 @@ namespace garverex.esa.pri
             String[] keyFiles = { "sign.key", "newsign.key" };
             foreach (X509Certificate cert in certs)
             {
-                String file = keyFiles
-                    .FirstOrDefault(f => tokenKey(f) != null && publicOf(tokenKey(f)).Equals(cert.GetPublicKey()));
+                String file = keyFiles.FirstOrDefault(f =>
+                {
+                    AsymmetricKeyParameter key = tokenKey(f);
+                    return key != null && publicOf(key).Equals(cert.GetPublicKey());
+                });
                 if (file == null)
                 {
                     continue;
