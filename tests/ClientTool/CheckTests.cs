@@ -37,9 +37,9 @@ namespace Security.Tests
             Registry.CurrentUser.DeleteSubKeyTree(regKey, false);
         }
 
-        private void WriteData(object project, object conflicts = null, object browser = null)
+        private void WriteData(object project, object conflicts = null, object browser = null, string projectName = "测试项目")
         {
-            var projects = new Dictionary<string, object> { { "测试项目", project }, { "浏览器设置", browser ?? new object[0] } };
+            var projects = new Dictionary<string, object> { { projectName, project }, { "浏览器设置", browser ?? new object[0] } };
             File.WriteAllText(dataFile, JsonConvert.SerializeObject(new { projects, conflicts = conflicts ?? new object[0] }));
         }
 
@@ -61,6 +61,11 @@ namespace Security.Tests
         private static object PathEntry(string name, string path, string md5)
         {
             return new { name, type = "纯路径", filePath = path, version = "无", md5, checkType = "驱动文件" };
+        }
+
+        private static object ConflictEntry(string name, string path, string md5)
+        {
+            return new { name, type = "纯路径", filePath = path, version = "无", md5 };
         }
 
         private object RegEntry(string name, string value, string expected)
@@ -86,6 +91,14 @@ namespace Security.Tests
                 Assert.StartsWith("http://", dm.MakeDownloadJson(project));
             }
             Assert.NotEmpty(dm.GetSoftwareInfos("浏览器设置"));
+        }
+
+        [Fact]
+        public void ShippedProjectWithNothingInstalledOffersTheRepair()
+        {
+            // The driver service (not started) has its own group, so the missing files offer the repair.
+            Assert.NotEmpty(checkManager.CheckSoftwareInfo("龙脉_工具发证延期版"));
+            Assert.True(checkManager.AutoFixType());
         }
 
         [Fact]
@@ -128,7 +141,11 @@ namespace Security.Tests
             WriteData(new[] { RegEntry("missing", "missing", "1") });
             checkManager.CheckSoftwareInfo("测试项目");
             AutoFix.GetInstance().FixRegist(checkManager.listNeedFixRegist);
-            Assert.Empty(checkManager.CheckSoftwareInfo("测试项目"));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(regKey))
+            {
+                Assert.Equal(1, key.GetValue("missing"));
+            }
+            checkManager.CheckSoftwareInfo("测试项目");
             Assert.Empty(checkManager.listNeedFixRegist);
         }
 
@@ -137,12 +154,35 @@ namespace Security.Tests
         {
             string ok = MakeFile("a.dll", "driver");
             string other = MakeFile("other.exe", "other");
-            Func<string, string, object> conflict = (name, md5) => new { name, type = "纯路径", filePath = Path.Combine(dir, name), version = "无", md5 };
+            Func<string, string, object> conflict = (name, md5) => ConflictEntry(name, Path.Combine(dir, name), md5);
             // An unknown ("null") or equal MD5 is a conflict; another MD5 or no file is not.
             WriteData(new[] { PathEntry("a.dll", ok, Md5(ok)) }, new[] { conflict("other.exe", "null"), conflict("a.dll", Md5(ok)), conflict("other.exe", "00"), conflict("none.exe", "null") });
             Assert.Equal(new[] { "问题项: 文件冲突原因:存在2条异常地址" }, checkManager.CheckSoftwareInfo("测试项目"));
             List<string> details = checkManager.GetSoftwareInfoDetails("文件冲突");
             Assert.Equal(new[] { "other.exe", "a.dll" }, details.Select(d => d.Substring(0, d.IndexOf("原因:存在冲突"))));
+        }
+
+        [Fact]
+        public void ConflictUnderProgramFilesIsFoundWhenTheDataListsProgramFilesX86()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "Program Files"));
+            MakeFile(Path.Combine("Program Files", "c.dll"), "conflict");
+            string ok = MakeFile("a.dll", "driver");
+            WriteData(new[] { PathEntry("a.dll", ok, Md5(ok)) }, new[] { ConflictEntry("c.dll", Path.Combine(dir, "Program Files (x86)", "c.dll"), "null") });
+            Assert.Equal(new[] { "问题项: 文件冲突原因:存在1条异常地址" }, checkManager.CheckSoftwareInfo("测试项目"));
+        }
+
+        [Fact]
+        public void RepairLeavesAlonePathsOfAnEarlierCheck()
+        {
+            string conflict = MakeFile("c.dll", "conflict");
+            string ok = MakeFile("a.dll", "driver");
+            WriteData(new[] { PathEntry("a.dll", ok, Md5(ok)) }, new[] { ConflictEntry("c.dll", conflict, "null") });
+            checkManager.CheckSoftwareInfo("测试项目");
+            WriteData(new[] { PathEntry("a.dll", ok, Md5(ok)) }, null, null, "另一项目");
+            Assert.Empty(checkManager.CheckSoftwareInfo("另一项目"));
+            checkManager.AutoFixStep2();
+            Assert.True(File.Exists(conflict));
         }
 
         [Fact]

@@ -312,6 +312,11 @@ namespace ClientTool
             mapFileErrorInfo.Clear();
             mapRegeditErrorInfo.Clear();
             listNeedFixRegist.Clear(); ;
+            listFreeFliePath.Clear();
+            listConflictFliePath.Clear();
+            listConflictRegistPath.Clear();
+            listNoStartError.Clear();
+            listStopError.Clear();
             DateManager dm = new DateManager();
             List<string> result = new List<string>();
             //统计路径错误数量
@@ -682,7 +687,7 @@ namespace ClientTool
                 tempFileInfo = new FileInfo(info.value);
                 if (tempFileInfo.Exists == false)
                 {
-                    info.value.Replace(@"Program Files (x86)", @"C:\Program Files");
+                    info.value = info.value.Replace(@"Program Files (x86)", @"Program Files");
                     tempFileInfo = new FileInfo(info.value);
                 }
             }

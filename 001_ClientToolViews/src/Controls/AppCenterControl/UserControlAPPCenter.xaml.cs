@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Data;
 using ClientTool.ViewModels;
+using ClientTool.Views.TabControl.AppCenterTab.NavigPage;
 
 namespace ClientTool.Controls.AppCenterControl
 {
@@ -28,6 +29,12 @@ namespace ClientTool.Controls.AppCenterControl
             TabItem tab = tabControl.SelectedItem as TabItem;
             if (tab != null)
             {
+                // 证书管理停在智慧终端页面（驱动跳转）时回到证书列表
+                APPCenterModel model = APPCenterModel.GetInstance();
+                if ((string)tab.Tag == "CertificatePage" && model.CertificatePage is UserControlNavigList)
+                {
+                    model.ResetTab();
+                }
                 pageHost.SetBinding(ContentControl.ContentProperty, new Binding((string)tab.Tag));
             }
         }
