@@ -166,10 +166,12 @@ namespace Security.Tests
         public void ConflictUnderProgramFilesIsFoundWhenTheDataListsProgramFilesX86()
         {
             Directory.CreateDirectory(Path.Combine(dir, "Program Files"));
-            MakeFile(Path.Combine("Program Files", "c.dll"), "conflict");
+            string conflict = MakeFile(Path.Combine("Program Files", "c.dll"), "conflict");
             string ok = MakeFile("a.dll", "driver");
             WriteData(new[] { PathEntry("a.dll", ok, Md5(ok)) }, new[] { ConflictEntry("c.dll", Path.Combine(dir, "Program Files (x86)", "c.dll"), "null") });
             Assert.Equal(new[] { "问题项: 文件冲突原因:存在1条异常地址" }, checkManager.CheckSoftwareInfo("测试项目"));
+            checkManager.AutoFixStep2();
+            Assert.False(File.Exists(conflict));
         }
 
         [Fact]

@@ -504,7 +504,7 @@ namespace ClientTool
                     if (item.type == "纯路径")
                     {
                         LogHelper.WriteLog("问题项: " + item.name + "原因:" + item.wrongInfo + "地址:" + item.value + "类型:文件冲突");
-                        listConflictFliePath.Add(item.filePath);
+                        listConflictFliePath.Add(item.value);
                         if (statisticsFileErrorCount.ContainsKey("文件冲突"))
                         {
                             statisticsFileErrorCount["文件冲突"] += 1;
