@@ -60,7 +60,7 @@ namespace ClientTool
 
         private static uint CopyName(string name, byte[] buffer, ref uint size)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(name);
+            byte[] bytes = Encoding.GetEncoding(936).GetBytes(name);
             if (bytes.Length + 2 > buffer.Length)
             {
                 return SAR_BUFFER_TOO_SMALL;

@@ -38,6 +38,8 @@ namespace Security.Tests
             Assert.Equal(TestPki.B64(cert), listed.toBase64());
             Assert.Equal(TestPki.Serial(cert), listed.serialNumber());
             Assert.Single(InnerCertStoreInfo.listAllCerts());
+            // a store that is not on the key lists none of the key's certificates
+            Assert.Throws<NullReferenceException>(() => new InnerCertStoreInfo("HSIC").listCert());
 
             Directory.Delete(dir, true);
             Assert.Empty(InnerCertStoreInfo.listStore());

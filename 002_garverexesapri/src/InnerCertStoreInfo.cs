@@ -131,9 +131,8 @@ namespace garverex.esa.pri
 
         public List<Certificate> listSkfCert()
         {
-            // Store names here come back as aliases from listStore, so the providerName test below
-            // only matches when alias and native name agree.
-            String[] storeNames = listStore();
+            // Only this device's store, by the native name that the providerName test below matches.
+            String[] storeNames = new String[] { skfDevInfo.name };
             List<Certificate> ls = new List<Certificate>();
             foreach (String tmpStore in storeNames)
             {

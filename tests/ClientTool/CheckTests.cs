@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Security.Tests
@@ -198,6 +199,24 @@ namespace Security.Tests
             InspectItemInit.Instance.Headers.Clear();
             Assert.False(InspectItemInit.Instance.UpdateBrowserDataSource(result));
             Assert.Contains("IE浏览器未启用", InspectItemInit.Instance.Headers.Single().ToString());
+        }
+
+        [Fact]
+        public void CheckStateIsSetAndReadFromTwoThreadsAtOnce()
+        {
+            Action setAndGet = () =>
+            {
+                for (int i = 0; i < 20000; i++)
+                {
+                    checkManager.SetCheckStateFlag(1);
+                    checkManager.GetCheckStateFlag();
+                }
+            };
+            Task other = Task.Run(setAndGet);
+            setAndGet();
+            other.Wait();
+            checkManager.SetCheckStateFlag(3);
+            Assert.Equal(3, checkManager.GetCheckStateFlag());
         }
 
         [Fact]

@@ -67,6 +67,25 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ChineseApplicationAndContainerNamesOpen()
+        {
+            Token.Set("app", "应用一");
+            Token.Set("container", "签名容器");
+            Open();
+            Assert.Equal("应用一", KeyManager.Instance.GetAppName());
+            KeyManager.Instance.CloseDevice();
+        }
+
+        [Fact]
+        public void EncryptionCertificateAloneIsNotShownAsTheSignCertificate()
+        {
+            Token.Write("enc.cer", TestPki.Issue(TestPki.NewKeys(true).Public, Subject).GetEncoded());
+            Open();
+            Assert.False(KeyManager.Instance.IsCerList());
+            KeyManager.Instance.CloseDevice();
+        }
+
+        [Fact]
         public void NoKeyInsertedIsNoDevice()
         {
             Directory.Delete(dir, true);

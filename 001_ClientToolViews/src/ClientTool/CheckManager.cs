@@ -23,7 +23,7 @@ namespace ClientTool
         /// </summary>
         static readonly Object obj = new Object();
         //指定锁对象
-        static Mutex mutex = null;
+        static Mutex mutex = new Mutex();
         //设置互斥量获取操作用于获取或设置运行检测信息时的状态，1：运行中，2：修复中，3：完成
         private int checkStateFlag = 3;
         //错误详情字符串
@@ -74,7 +74,6 @@ namespace ClientTool
         /// <param name="iFlag">RUNNING = 1,REPAIR = 2,FINISHED = 3</param>
         public void SetCheckStateFlag(int iFlag)
         {
-            mutex = new Mutex();
             mutex.WaitOne();
             checkStateFlag = iFlag;
             mutex.ReleaseMutex();
@@ -85,7 +84,6 @@ namespace ClientTool
         /// <returns></returns>
         public int GetCheckStateFlag()
         {
-            mutex = new Mutex();
             mutex.WaitOne();
             int result = checkStateFlag;
             mutex.ReleaseMutex();
@@ -329,6 +327,7 @@ namespace ClientTool
             {
                 LogHelper.WriteLog("未能找到相关json信息");
                 result.Add("未能找到相关信息，请联系管理员");
+                Wow64RevertWow64FsRedirection(wow64DisableRedirection);
                 return result;
             }
 
@@ -771,6 +770,8 @@ namespace ClientTool
         static extern int RegDisableReflectionKey(IntPtr hKey);
         [DllImport("Advapi32.dll", EntryPoint = "RegEnableReflectionKey", CharSet = CharSet.Auto, SetLastError = true)]
         static extern int RegEnableReflectionKey(IntPtr hKey);
+        [DllImport("Advapi32.dll", EntryPoint = "RegCloseKey", SetLastError = true)]
+        static extern int RegCloseKey(IntPtr hKey);
         [DllImport("Advapi32.dll", EntryPoint = "RegOpenKeyEx", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern UInt32 RegOpenKeyEx(UIntPtr hKey, String lpSubKey, UInt32 ulOptions, int samDesired, out IntPtr phkResult);
         [DllImport("Advapi32.dll", EntryPoint = "RegQueryValueEx", CharSet = CharSet.Auto, SetLastError = true)]
@@ -803,6 +804,7 @@ namespace ClientTool
                 RegDisableReflectionKey(childKey);
                 RegQueryValueEx(childKey, keyName, 0, out type, strRegValue, ref capacity);
                 RegEnableReflectionKey(childKey);
+                RegCloseKey(childKey);
                 Wow64RevertWow64FsRedirection(phkResult);
                 // A key that failed to open leaves childKey zero, which is reported as "".
                 if (childKey == IntPtr.Zero)

@@ -31,9 +31,9 @@ namespace ClientTool
             IntPtr hDevcieHandle = new IntPtr();
             IntPtr hAppHandle = new IntPtr();
             IntPtr hContainerHandle = new IntPtr();
-            StringBuilder strConnectName = new StringBuilder();
-            Byte[] appName = new Byte[256];
-            Byte[] conName = new Byte[256];
+            StringBuilder strConnectName = new StringBuilder((int)connectNameLen);
+            Byte[] appName = new Byte[appNameLen];
+            Byte[] conName = new Byte[containerNameLen];
             if ((ret = HAITAIAPI.SKF_EnumDev(true, strConnectName, ref connectNameLen)) != 0)
             {
                 error = ret;
@@ -51,15 +51,17 @@ namespace ClientTool
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_EnumApplication, ErrCode = " + ret);
+                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
                 return IntPtr.Zero;
             }
-            Encoding gb2312 = System.Text.Encoding.GetEncoding(1252);
+            Encoding gb2312 = System.Text.Encoding.GetEncoding(936);
             string strName = gb2312.GetString(appName);
 
             if ((ret = (HAITAIAPI.SKF_OpenApplication(hDevcieHandle, strName, ref hAppHandle))) != 0)
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_OpenApplication, ErrCode = " + ret);
+                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
                 return IntPtr.Zero;
             }
 
@@ -68,6 +70,8 @@ namespace ClientTool
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_EnumContainer, ErrCode = " + ret);
+                HAITAIAPI.SKF_CloseApplication(hAppHandle);
+                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
                 return IntPtr.Zero;
             }
 
@@ -124,6 +128,10 @@ namespace ClientTool
             if (certificateList.Count == 0)
             {
                 ExportCertificate(true, ref error);
+                if (error != 0)
+                {
+                    return error;
+                }
                 ExportCertificate(false, ref error);
                 if (error != 0)
                 {
@@ -265,7 +273,7 @@ namespace ClientTool
         {
             UInt32 nameLen = 256;
             UInt32 connectHandle = 0;
-            if (HAITAIAPI.SKF_WaitForDevEvent(new StringBuilder(), ref nameLen, ref connectHandle) != 0)
+            if (HAITAIAPI.SKF_WaitForDevEvent(new StringBuilder((int)nameLen), ref nameLen, ref connectHandle) != 0)
             {
                 return 0;
             }

@@ -47,25 +47,32 @@ namespace ClientTool.Views.TabControl
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The file is always deleted and every "Form1" process
-        /// killed, even when reading or parsing the file fails.
+        /// Runs on a thread-pool thread. Once the file is read, it is deleted and every "Form1"
+        /// process killed, even when parsing the file fails.
         /// </summary>
         private void OnChanged(object sender, FileSystemEventArgs e)
         {
+            bool read = false;
             try
             {
                 string content = File.ReadAllText(e.FullPath);
+                read = true;
                 GetSealImg(content);
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name, ex);
             }
             finally
             {
-                // A single write can raise Changed more than once. A later event finds the file
-                // gone, the read throws, and File.Delete ignores the missing file.
-                File.Delete(e.FullPath);
-                StopProcess("Form1");
+                // A single write can raise Changed more than once. While the seal program still
+                // writes, the read fails and a later event reads the file; a later event finds the
+                // file gone and has nothing left to delete or stop.
+                if (read)
+                {
+                    File.Delete(e.FullPath);
+                    StopProcess("Form1");
+                }
             }
         }
 
@@ -178,6 +185,7 @@ namespace ClientTool.Views.TabControl
                     myprs.StartInfo.FileName = path;
                     myprs.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     myprs.Start();
+                    myprs.Dispose();
                 });
                 task.Start();
             }

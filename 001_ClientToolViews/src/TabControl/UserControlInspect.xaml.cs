@@ -266,6 +266,7 @@ namespace ClientTool.Views.TabControl
                 }
                 catch (Exception ex)
                 {
+                    LogHelper.WriteLog("下载安装包出错：", ex);
                 }
             });
 
@@ -287,6 +288,7 @@ namespace ClientTool.Views.TabControl
                 }
                 catch (Exception ex)
                 {
+                    LogHelper.WriteLog("修复冲突出错：", ex);
                 }
             });
 
@@ -337,14 +339,18 @@ namespace ClientTool.Views.TabControl
                                 autoFix.StartProgramWait(setupPath);
                                 autoFix.FixRegist(checkManager.listNeedFixRegist);
                             }
-                            LogHelper.WriteLog("启动安装程序：" + setupPath[0]);
-                            autoFix.StartProgram(setupPath);
+                            else
+                            {
+                                LogHelper.WriteLog("启动安装程序：" + setupPath[0]);
+                                autoFix.StartProgram(setupPath);
+                            }
                         }
                     }
 
                 }
                 catch (Exception ex)
                 {
+                    LogHelper.WriteLog("启动安装程序出错：", ex);
                 }
             }).ContinueWith((t) =>
             {

@@ -113,8 +113,8 @@ namespace ClientTool.Helper
 
     public static System.Drawing.Image ByteArrayToImage(byte[] Bytes)
     {
-      using (MemoryStream memoryStream = new MemoryStream(Bytes))
-        return System.Drawing.Image.FromStream((Stream) memoryStream);
+      // The image reads its stream for as long as it lives, so the stream is left open.
+      return System.Drawing.Image.FromStream((Stream) new MemoryStream(Bytes));
     }
 
     /// <summary>
@@ -197,6 +197,7 @@ namespace ClientTool.Helper
               data = providerKey.GetValue(valueName)
             });
           mapProvider32[subKeyName] = regDataInfoList;
+          providerKey.Close();
         }
         foreach (string subKeyName in subKey1.GetSubKeyNames())
         {
@@ -210,6 +211,7 @@ namespace ClientTool.Helper
               data = providerKey.GetValue(valueName)
             });
           mapProvider64[subKeyName] = regDataInfoList;
+          providerKey.Close();
         }
         // Any key type other than the two listed returns false after the maps are filled but
         // before anything is deleted.
@@ -224,7 +226,9 @@ namespace ClientTool.Helper
             CommonHelper.DeleteClashRegSubKeyTree(ref subKey2, "Longmai");
             break;
           default:
-            LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name + " ,keyType = " + KeyEmum.Unknown.ToString());
+            LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name + " ,keyType = " + keyType.ToString());
+            subKey1.Close();
+            subKey2.Close();
             return false;
         }
         subKey1.Flush();
@@ -257,12 +261,16 @@ namespace ClientTool.Helper
         if (subKey1 == null || subKey2 == null)
         {
           LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name + " ,子项不存在！");
+          subKey1?.Close();
+          subKey2?.Close();
           return false;
         }
         // Both maps must hold at least one entry, or nothing is restored.
         if (mapProvider32.Count<KeyValuePair<string, List<RegDataInfo>>>() <= 0 || mapProvider64.Count<KeyValuePair<string, List<RegDataInfo>>>() <= 0)
         {
           LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name + " ,还原数据不存在！");
+          subKey1.Close();
+          subKey2.Close();
           return false;
         }
         foreach (KeyValuePair<string, List<RegDataInfo>> keyValuePair in mapProvider32)

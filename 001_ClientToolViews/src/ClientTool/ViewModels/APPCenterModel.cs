@@ -244,7 +244,7 @@ namespace ClientTool.ViewModels
                 }
                 else
                 {
-                    url_queryCert = "http://unify.example:10070/UnifyOnline/business/cs/queryCert?";
+                    url_queryCert = "https://unify.example:10070/UnifyOnline/business/cs/queryCert?";
                 }
 
                 DateTime dts = Convert.ToDateTime(certNotBefore);
@@ -340,7 +340,7 @@ namespace ClientTool.ViewModels
             string certNotBefore = string.Empty;
             string certNotAfter = string.Empty;
 
-            string urlNewCert = "http://certhelper.example:10010/yyt/certHelper/newCert?", urlRecoverCert = "http://certhelper.example:10010/yyt/certHelper/recoverCert?", urlInstallSuccess = "http://certhelper.example:10010/yyt/certHelper/installSuccess?";
+            string urlNewCert = "https://certhelper.example:10010/yyt/certHelper/newCert?", urlRecoverCert = "https://certhelper.example:10010/yyt/certHelper/recoverCert?", urlInstallSuccess = "https://certhelper.example:10010/yyt/certHelper/installSuccess?";
 
 
             string vendorName = string.Empty;
@@ -354,9 +354,9 @@ namespace ClientTool.ViewModels
             }
             else
             {
-                urlNewCert = "http://certhelper.example:10010/yyt/certHelper/newCert?";
-                urlRecoverCert = "http://certhelper.example:10010/yyt/certHelper/recoverCert?";
-                urlInstallSuccess = "http://certhelper.example:10010/yyt/certHelper/installSuccess?";
+                urlNewCert = "https://certhelper.example:10010/yyt/certHelper/newCert?";
+                urlRecoverCert = "https://certhelper.example:10010/yyt/certHelper/recoverCert?";
+                urlInstallSuccess = "https://certhelper.example:10010/yyt/certHelper/installSuccess?";
             }
             try
             {
@@ -499,9 +499,10 @@ namespace ClientTool.ViewModels
                 urlInstallSuccess = urlInstallSuccess +
                                     "authCode=" + authCode +
                                     "&leaveFactoryNo=" + sn +
-                                    "&sn=" + long.Parse(certSerialNumber, System.Globalization.NumberStyles.AllowHexSpecifier).ToString() +
+                                    "&sn=" + System.Numerics.BigInteger.Parse("0" + certSerialNumber, System.Globalization.NumberStyles.AllowHexSpecifier).ToString() +
                                     "&certSignBuf=" + certSignBuf +
                                     "&certKmcBuf=" + certKmcBuf;
+                urlInstallSuccess = urlInstallSuccess.Replace("+", "%2B");
 
                 htmlRet = HttpHelper.GetDataGetHtml(urlInstallSuccess);
                 if (htmlRet.Contains("Network error"))

@@ -106,10 +106,10 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
             }
             else
             {
-                urlHeader = "http://unify.service.example:10070/UnifyOnline/business/cs/queryCert?";
-                urlActPost = "http://unify.service.example:10070/UnifyOnline/business/cs/actPost?";
-                urlPostSuccess = "http://unify.service.example:10070/UnifyOnline/business/cs/postSuccess?";
-                urlActSealSuccess = "http://unify.service.example:10070/UnifyOnline/business/cs/actSealSuccess?";
+                urlHeader = "https://unify.service.example:10070/UnifyOnline/business/cs/queryCert?";
+                urlActPost = "https://unify.service.example:10070/UnifyOnline/business/cs/actPost?";
+                urlPostSuccess = "https://unify.service.example:10070/UnifyOnline/business/cs/postSuccess?";
+                urlActSealSuccess = "https://unify.service.example:10070/UnifyOnline/business/cs/actSealSuccess?";
             }
 
             try

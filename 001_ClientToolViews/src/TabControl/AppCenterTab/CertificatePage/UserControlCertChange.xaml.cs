@@ -116,10 +116,10 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
             }
             else
             {
-                certGetTransferSrv = "http://certsvc.example:10070/UnifyOnline/business/serviceUpdate/getCert";
-                ServiceTransferCheckSrv = "http://certsvc.example:10070/UnifyOnline/business/serviceUpdate/updateCert";
-                SelectCertSrv = "http://certsvc.example:10070/UnifyOnline/business/cs/selectCert?";
-                ServiceTransferSrv = "http://certsvc.example:10070/UnifyOnline/business/serviceUpdate/updateSuccess?";
+                certGetTransferSrv = "https://certsvc.example:10070/UnifyOnline/business/serviceUpdate/getCert";
+                ServiceTransferCheckSrv = "https://certsvc.example:10070/UnifyOnline/business/serviceUpdate/updateCert";
+                SelectCertSrv = "https://certsvc.example:10070/UnifyOnline/business/cs/selectCert?";
+                ServiceTransferSrv = "https://certsvc.example:10070/UnifyOnline/business/serviceUpdate/updateSuccess?";
             }
             try
             {
@@ -270,6 +270,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                         {
                             MessageBoxView.Show("提示", "系统异常，请联系人工客服。(" + jOb["msg"].ToString() + ")", null, false, "取消", "确定");
                             this.txt_PostPoneCode.Focus();
+                            return;
                         }
                         MessageBoxView.Show("提示", "证书变更安装成功! 证书名： " + userName + "       统一社会信用代码：" + userFjno, null, false, "取消", "确定");
                     }

@@ -92,7 +92,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
             string htmlRet = string.Empty;
             string signType = string.Empty;
             string codeState = string.Empty;
-            string certSn = KeyManager.Instance.KeyReader.GetCASerialNumber(true);
+            string certSn = string.Empty;
             KeyManager.Instance.GetConnectName();
 
             bool bLicUpdate = false;
@@ -120,13 +120,13 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
             else
             {
                 //生产环境
-                url = "http://certservice.example:10070/UnifyOnline/business/servicePost/codePost?";
-                url1 = "http://certservice.example:10070/UnifyOnline/business/cs/selectCert?";
-                url2 = "http://certservice.example:10070/UnifyOnline/business/servicePost/postSuccess?";
-                url3 = "http://certservice.example:10070/UnifyOnline/business/servicePost/codeSealSuccess?";
-                url4 = "http://certservice.example:10070/UnifyOnline/business/cs/getSealState?";
-                url5 = "http://certservice.example:10070/UnifyOnline/business/cs/getCodeSate?";
-                url6 = "http://certservice.example:10070/UnifyOnline/business/cs/selectCertAndCode?";
+                url = "https://certservice.example:10070/UnifyOnline/business/servicePost/codePost?";
+                url1 = "https://certservice.example:10070/UnifyOnline/business/cs/selectCert?";
+                url2 = "https://certservice.example:10070/UnifyOnline/business/servicePost/postSuccess?";
+                url3 = "https://certservice.example:10070/UnifyOnline/business/servicePost/codeSealSuccess?";
+                url4 = "https://certservice.example:10070/UnifyOnline/business/cs/getSealState?";
+                url5 = "https://certservice.example:10070/UnifyOnline/business/cs/getCodeSate?";
+                url6 = "https://certservice.example:10070/UnifyOnline/business/cs/selectCertAndCode?";
             }
 
             try
@@ -152,6 +152,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                         return;
                     }
                 }
+                certSn = KeyManager.Instance.KeyReader.GetCASerialNumber(true);
 
                 jsonData = "{\"certSn\":\"" + certSn + "\",\"authCode\":\"" + csrReq + "\"}";
                 htmlRet = HttpHelper.PostDataGetHtml(url5, jsonData, true);
