@@ -65,9 +65,9 @@ namespace ClientTool.Views.TabControl
             }
             finally
             {
-                // A single write can raise Changed more than once. While the seal program still
-                // writes, the read fails and a later event reads the file; a later event finds the
-                // file gone and has nothing left to delete or stop.
+                // A single write can raise Changed more than once. A read that fails while the seal
+                // program still writes leaves the file for the next event; once the file is gone, a
+                // later event has nothing left to delete or stop.
                 if (read)
                 {
                     File.Delete(e.FullPath);
