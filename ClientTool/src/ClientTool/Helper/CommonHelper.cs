@@ -23,7 +23,7 @@ namespace ClientTool.Helper
     {
       try
       {
-        Uri uriSource = (Uri) null;
+        Uri uriSource = null;
         switch (imageType)
         {
           case ImageType.Ok:
@@ -51,7 +51,7 @@ namespace ClientTool.Helper
       catch (Exception ex)
       {
         LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name, ex);
-        return (BitmapImage) null;
+        return null;
       }
     }
 
@@ -70,7 +70,7 @@ namespace ClientTool.Helper
       }
       catch (Exception)
       {
-        return (BitmapImage) null;
+        return null;
       }
       return bitmapImage;
     }
@@ -85,10 +85,10 @@ namespace ClientTool.Helper
     public static ImageSource ConvertToImageSource(string base64String)
     {
       if (string.IsNullOrEmpty(base64String))
-        return (ImageSource) null;
+        return null;
       MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(base64String));
       ImageSourceConverter imageSourceConverter = new ImageSourceConverter();
-      return (ImageSource) imageSourceConverter.ConvertFrom((object) memoryStream);
+      return (ImageSource) imageSourceConverter.ConvertFrom(memoryStream);
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ namespace ClientTool.Helper
     public static System.Drawing.Image ByteArrayToImage(byte[] Bytes)
     {
       // The image reads its stream for as long as it lives, so the stream is left open.
-      return System.Drawing.Image.FromStream((Stream) new MemoryStream(Bytes));
+      return System.Drawing.Image.FromStream(new MemoryStream(Bytes));
     }
 
     /// <summary>
@@ -122,18 +122,18 @@ namespace ClientTool.Helper
     /// </summary>
     public static BitmapImage ByteArrayToBitmapImage(byte[] byteArray)
     {
-      BitmapImage bitmapImage = (BitmapImage) null;
+      BitmapImage bitmapImage = null;
       try
       {
         MemoryStream memoryStream = new MemoryStream(byteArray);
         bitmapImage = new BitmapImage();
         bitmapImage.BeginInit();
-        bitmapImage.StreamSource = (Stream) memoryStream;
+        bitmapImage.StreamSource = memoryStream;
         bitmapImage.EndInit();
       }
       catch
       {
-        bitmapImage = (BitmapImage) null;
+        bitmapImage = null;
       }
       return bitmapImage;
     }
@@ -179,8 +179,8 @@ namespace ClientTool.Helper
         // Both exports run and finish before any subkey is deleted, so the .reg files hold the
         // state from before this call. WaitForExit keeps the next export and the deletions from
         // starting while regedit is still writing.
-        Process.Start("regedit", string.Format(" /E {0} {1} ", (object) "./Provider64.reg", (object) Path.Combine(str1, name1))).WaitForExit();
-        Process.Start("regedit", string.Format(" /E {0} {1} ", (object) "./Provider32.reg", (object) Path.Combine(str1, name2))).WaitForExit();
+        Process.Start("regedit", string.Format(" /E {0} {1} ", "./Provider64.reg", Path.Combine(str1, name1))).WaitForExit();
+        Process.Start("regedit", string.Format(" /E {0} {1} ", "./Provider32.reg", Path.Combine(str1, name2))).WaitForExit();
         RegistryKey subKey1 = Registry.LocalMachine.OpenSubKey(name1, true);
         RegistryKey subKey2 = Registry.LocalMachine.OpenSubKey(name2, true);
         mapProvider32 = new Dictionary<string, List<RegDataInfo>>();
@@ -266,7 +266,7 @@ namespace ClientTool.Helper
           return false;
         }
         // Both maps must hold at least one entry, or nothing is restored.
-        if (mapProvider32.Count<KeyValuePair<string, List<RegDataInfo>>>() <= 0 || mapProvider64.Count<KeyValuePair<string, List<RegDataInfo>>>() <= 0)
+        if (mapProvider32.Count <= 0 || mapProvider64.Count <= 0)
         {
           LogHelper.WriteLog(MethodBase.GetCurrentMethod().Name + " ,还原数据不存在！");
           subKey1.Close();
@@ -275,7 +275,7 @@ namespace ClientTool.Helper
         }
         foreach (KeyValuePair<string, List<RegDataInfo>> keyValuePair in mapProvider32)
         {
-          string key = keyValuePair.Key.ToString();
+          string key = keyValuePair.Key;
           List<RegDataInfo> regDataInfoList = keyValuePair.Value;
           // Names containing "Microsoft" are never deleted during backup, so they are not
           // rewritten here.
@@ -304,7 +304,7 @@ namespace ClientTool.Helper
         }
         foreach (KeyValuePair<string, List<RegDataInfo>> keyValuePair in mapProvider64)
         {
-          string key = keyValuePair.Key.ToString();
+          string key = keyValuePair.Key;
           List<RegDataInfo> regDataInfoList = keyValuePair.Value;
           if (!key.Contains("Microsoft"))
           {
