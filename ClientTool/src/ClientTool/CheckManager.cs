@@ -309,7 +309,7 @@ namespace ClientTool
             LogHelper.WriteLog("开始获取软件及注册表信息,项目名：" + projectName);
             mapFileErrorInfo.Clear();
             mapRegeditErrorInfo.Clear();
-            listNeedFixRegist.Clear(); ;
+            listNeedFixRegist.Clear();
             listFreeFliePath.Clear();
             listConflictFliePath.Clear();
             listConflictRegistPath.Clear();
@@ -452,10 +452,9 @@ namespace ClientTool
                             statisticsFileErrorCount.Add(item.checkType, 1);
                             mapFileErrorInfo.Add(item.checkType, ("问题项: " + item.name + "原因:" + item.wrongInfo + "地址:" + item.value + "类型:" + item.checkType));
                         }
-                        SoftwareInfo tmpInfo = item;
                         // Every failed pure-path entry queues its filePath for FreeFile in
                         // AutoFixStep2.
-                        listFreeFliePath.Add(tmpInfo.filePath);
+                        listFreeFliePath.Add(item.filePath);
                     }
                     else
                     {
@@ -488,8 +487,7 @@ namespace ClientTool
                                 statisticsRegistErrorCount.Add("错", 1);
                                 mapRegeditErrorInfo.Add("错", ("问题项: " + item.name + "原因:" + item.wrongInfo + "地址:" + item.value + "类型:" + item.checkType));
                             }
-                            SoftwareInfo tmpInfo = item;
-                            listFreeFliePath.Add(tmpInfo.filePath);
+                            listFreeFliePath.Add(item.filePath);
                         }
 
                     }
@@ -782,9 +780,9 @@ namespace ClientTool
             // The combined mask is 0x0101; under the Windows access-right values this is
             // query-value access on the 64-bit registry view, so a 32-bit process is not
             // redirected to WOW6432Node.
-            int KEY_WOW64_64KEY = 0x0001;
-            int KEY_READ = 0x0100;
-            int iSamDesired = KEY_WOW64_64KEY | KEY_READ;//64位操作注册表的方式，官方说法会自动转向ACCESS_WOW64_64KEY
+            int KEY_QUERY_VALUE = 0x0001;
+            int KEY_WOW64_64KEY = 0x0100;
+            int iSamDesired = KEY_WOW64_64KEY | KEY_QUERY_VALUE;//64位操作注册表的方式，官方说法会自动转向ACCESS_WOW64_64KEY
 
             try
             {
@@ -794,18 +792,17 @@ namespace ClientTool
                 System.Text.StringBuilder strRegValue = new System.Text.StringBuilder("".PadLeft(1024));//1024-1的内存空间
                 // lpcbData counts bytes, not characters; on return it holds the size actually
                 // written.
-                UInt32 capacity = (uint)1024;//1024字节长度，用于接收注册表信息
+                UInt32 capacity = 1024;//1024字节长度，用于接收注册表信息
                 uint type = 0;// 1字符，2字符扩充
-                IntPtr phkResult;
-                phkResult = new IntPtr();
-                Wow64DisableWow64FsRedirection(ref phkResult);
+                IntPtr oldRedirection = IntPtr.Zero;
+                Wow64DisableWow64FsRedirection(ref oldRedirection);
                 RegOpenKeyEx(parentKey, subKeyName, 0, iSamDesired, out childKey);
 
                 RegDisableReflectionKey(childKey);
                 RegQueryValueEx(childKey, keyName, 0, out type, strRegValue, ref capacity);
                 RegEnableReflectionKey(childKey);
                 RegCloseKey(childKey);
-                Wow64RevertWow64FsRedirection(phkResult);
+                Wow64RevertWow64FsRedirection(oldRedirection);
                 // A key that failed to open leaves childKey zero, which is reported as "".
                 if (childKey == IntPtr.Zero)
                 {
