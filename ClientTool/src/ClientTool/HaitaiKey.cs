@@ -11,7 +11,7 @@ namespace ClientTool
     /// </summary>
     public class HaitaiKey : KeyReaderBase
     {
-        HAITAIAPI.DEVINFO deVinfo;
+        HAITAIAPI.DEVINFO devInfo;
 
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace ClientTool
             UInt32 connectNameLen = 1024;
             UInt32 containerNameLen = 1024;
             UInt32 appNameLen = 1024;
-            IntPtr hDevcieHandle = new IntPtr();
+            IntPtr hDeviceHandle = new IntPtr();
             IntPtr hAppHandle = new IntPtr();
             IntPtr hContainerHandle = new IntPtr();
             StringBuilder strConnectName = new StringBuilder((int)connectNameLen);
@@ -40,28 +40,28 @@ namespace ClientTool
                 LogHelper.WriteErrorLog("SKF_EnumDev, ErrCode = " + ret);
                 return IntPtr.Zero;
             }
-            if ((ret = HAITAIAPI.SKF_ConnectDev(strConnectName.ToString(), ref hDevcieHandle)) != 0)
+            if ((ret = HAITAIAPI.SKF_ConnectDev(strConnectName.ToString(), ref hDeviceHandle)) != 0)
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_ConnectDev, ErrCode = " + ret);
                 return IntPtr.Zero;
             }
 
-            if ((ret = HAITAIAPI.SKF_EnumApplication(hDevcieHandle, appName, ref appNameLen)) != 0)
+            if ((ret = HAITAIAPI.SKF_EnumApplication(hDeviceHandle, appName, ref appNameLen)) != 0)
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_EnumApplication, ErrCode = " + ret);
-                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
+                HAITAIAPI.SKF_DisConnectDev(hDeviceHandle);
                 return IntPtr.Zero;
             }
             Encoding gb2312 = System.Text.Encoding.GetEncoding(936);
             string strName = gb2312.GetString(appName);
 
-            if ((ret = (HAITAIAPI.SKF_OpenApplication(hDevcieHandle, strName, ref hAppHandle))) != 0)
+            if ((ret = (HAITAIAPI.SKF_OpenApplication(hDeviceHandle, strName, ref hAppHandle))) != 0)
             {
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_OpenApplication, ErrCode = " + ret);
-                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
+                HAITAIAPI.SKF_DisConnectDev(hDeviceHandle);
                 return IntPtr.Zero;
             }
 
@@ -71,7 +71,7 @@ namespace ClientTool
                 error = ret;
                 LogHelper.WriteErrorLog("SKF_EnumContainer, ErrCode = " + ret);
                 HAITAIAPI.SKF_CloseApplication(hAppHandle);
-                HAITAIAPI.SKF_DisConnectDev(hDevcieHandle);
+                HAITAIAPI.SKF_DisConnectDev(hDeviceHandle);
                 return IntPtr.Zero;
             }
 
@@ -82,11 +82,11 @@ namespace ClientTool
             }
             error = 0;
             // The handles are kept in fields so that CloseDevice can release them later.
-            deviceHandle = hDevcieHandle;
+            deviceHandle = hDeviceHandle;
             appHandle = hAppHandle;
             containerHandle = hContainerHandle;
             connectName = strConnectName.ToString();
-            contaienrName = containerNameStr.ToString();
+            containerName = containerNameStr.ToString();
             this.appName = strName;
             return hContainerHandle;
         }
@@ -179,17 +179,17 @@ namespace ClientTool
         }
 
         /// <summary>
-        /// deVinfo is only filled by OpenDevice. Before that, this returns the field's default
+        /// devInfo is only filled by OpenDevice. Before that, this returns the field's default
         /// value.
         /// </summary>
         public override string GetDeviceID()
         {
-            return deVinfo.SerialNumber;
+            return devInfo.SerialNumber;
         }
 
         public override string GetDeviceName()
         {
-            return deVinfo.Label;
+            return devInfo.Label;
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace ClientTool
             }
             ExportCertificateEx();
             HAITAIAPI.SKF_GetPINInfo(appHandle, 1, ref SignAdminRetryCount, ref SignUserRetryCount, ref isHex);
-            HAITAIAPI.SKF_GetDevInfo(deviceHandle, ref deVinfo);
+            HAITAIAPI.SKF_GetDevInfo(deviceHandle, ref devInfo);
             return error;
         }
 

@@ -16,7 +16,7 @@ namespace ClientTool
         public IntPtr appHandle;
         public IntPtr containerHandle;
         public string connectName;
-        public string contaienrName;
+        public string containerName;
         public string appName;
 
         public abstract uint OpenDevice();
