@@ -41,8 +41,8 @@ namespace ClientTool.Views.TabControl
             {
                 InspectItemInit.Instance.Headers.Clear();
             }
-            this.t123.Visibility = System.Windows.Visibility.Visible;
-            this.t12.Visibility = System.Windows.Visibility.Collapsed;
+            this.spChecking.Visibility = System.Windows.Visibility.Visible;
+            this.spComplete.Visibility = System.Windows.Visibility.Collapsed;
 
             this.DataContext = this.inspectProcess;
             this.treeViewInspect.ItemsSource = InspectItemInit.Instance.Headers;
@@ -54,8 +54,8 @@ namespace ClientTool.Views.TabControl
         public void InitFixDataSource()
         {
 
-            this.t123.Visibility = System.Windows.Visibility.Visible;
-            this.t12.Visibility = System.Windows.Visibility.Collapsed;
+            this.spChecking.Visibility = System.Windows.Visibility.Visible;
+            this.spComplete.Visibility = System.Windows.Visibility.Collapsed;
             this.inspectProcess.TxtName = "正在进行环境修复";
             this.inspectProcess.TxtContent = "请您耐心等待...";
             this.inspectProcess.BarValue = 0;
@@ -68,8 +68,8 @@ namespace ClientTool.Views.TabControl
         public bool ControlUpdateDataSource(List<string> listStr,string temp)
         {
 
-            this.t123.Visibility = System.Windows.Visibility.Visible;
-            this.t12.Visibility = System.Windows.Visibility.Collapsed;
+            this.spChecking.Visibility = System.Windows.Visibility.Visible;
+            this.spComplete.Visibility = System.Windows.Visibility.Collapsed;
             this.tempProjectName = temp;
             this.inspectProcess.TxtName = "正在检测软件控件";
             this.inspectProcess.TxtContent = "请您耐心等待   ...";
@@ -117,8 +117,8 @@ namespace ClientTool.Views.TabControl
 
             this.inspectProcess.TxtContent = "";
             this.inspectProcess.TxtComplete = "检测已完成";
-            this.t123.Visibility = System.Windows.Visibility.Collapsed;
-            this.t12.Visibility = System.Windows.Visibility.Visible;
+            this.spChecking.Visibility = System.Windows.Visibility.Collapsed;
+            this.spComplete.Visibility = System.Windows.Visibility.Visible;
             return isSuccess;
         }
         /// <summary>
@@ -357,8 +357,8 @@ namespace ClientTool.Views.TabControl
                 inspectProcess.TxtContent = "";
                 inspectProcess.TxtComplete = "修复已完成";
                 inspectProcess.BarValue = 100;
-                this.t123.Visibility = System.Windows.Visibility.Collapsed;
-                this.t12.Visibility = System.Windows.Visibility.Visible;
+                this.spChecking.Visibility = System.Windows.Visibility.Collapsed;
+                this.spComplete.Visibility = System.Windows.Visibility.Visible;
                 changeView(true);
                 btnRepair.IsEnabled = true;
                 if (flagNotTooMuch > 100)
