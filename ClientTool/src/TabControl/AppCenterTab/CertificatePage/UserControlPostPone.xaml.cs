@@ -85,7 +85,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
         private void btnPostPone_Click(object sender, RoutedEventArgs e)
         {
             string certId = string.Empty;
-            string csrReq = this.txt_PostPoneCode.Text.Trim();
+            string authCode = this.txt_PostPoneCode.Text.Trim();
             string csrRep = string.Empty;
             string base64Rep = string.Empty;
             string jsonData = string.Empty;
@@ -93,7 +93,6 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
             string signType = string.Empty;
             string codeState = string.Empty;
             string certSn = string.Empty;
-            KeyManager.Instance.GetConnectName();
 
             bool bLicUpdate = false;
             JObject json = null;
@@ -145,7 +144,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                         this.txt_PostPoneCode.Focus();
                         return;
                     }
-                    else if (string.IsNullOrEmpty(csrReq))
+                    else if (string.IsNullOrEmpty(authCode))
                     {
                         MessageBoxView.Show("提示", "延期码不能为空。", null, false, "取消", "确定");
                         this.txt_PostPoneCode.Focus();
@@ -154,7 +153,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                 }
                 certSn = KeyManager.Instance.KeyReader.GetCASerialNumber(true);
 
-                jsonData = "{\"certSn\":\"" + certSn + "\",\"authCode\":\"" + csrReq + "\"}";
+                jsonData = "{\"certSn\":\"" + certSn + "\",\"authCode\":\"" + authCode + "\"}";
                 htmlRet = HttpHelper.PostDataGetHtml(url5, jsonData, true);
                 if (htmlRet.Contains("Network error"))
                 {
@@ -229,7 +228,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                         }
                     }
 
-                    jsonData = "{\"certId\":\"" + certId + "\",\"authCode\":\"" + csrReq + "\",\"csr\":\"" + csrRep + "\",\"oldPKInfo\":\"" + base64Rep + "\"}";
+                    jsonData = "{\"certId\":\"" + certId + "\",\"authCode\":\"" + authCode + "\",\"csr\":\"" + csrRep + "\",\"oldPKInfo\":\"" + base64Rep + "\"}";
                     htmlRet = HttpHelper.PostDataGetHtml(url, jsonData, false);
                     if (htmlRet.Contains("Network error"))
                     {
@@ -362,7 +361,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                 }
                 else if (codeState.Equals("2"))
                 {
-                    jsonData = "{\"certSn\":\"" + certSn + "\",\"authCode\":\"" + csrReq + "\"}";
+                    jsonData = "{\"certSn\":\"" + certSn + "\",\"authCode\":\"" + authCode + "\"}";
                     htmlRet = HttpHelper.PostDataGetHtml(url6, jsonData, true);
                     if (htmlRet.Contains("Network error"))
                     {
