@@ -195,9 +195,7 @@ namespace ClientTool.Views.TabControl
         {
             // Only tab 0 reads the signing certificate. Tabs 1 and 2 both read the encryption
             // certificate.
-            bool flag = curSelTabIndex == 0;
-
-            GetKeyInfo(flag, KeyManager.Instance.KeyReader);
+            GetKeyInfo(curSelTabIndex == 0, KeyManager.Instance.KeyReader);
         }
 
         public static void GetKeyInfo(bool bSignFlag, KeyReaderBase keyReader, bool bConnect = false)
