@@ -10,8 +10,6 @@ namespace ClientTool.Views
     /// </summary>
     public partial class UserSetting : Window
     {
-        private bool _isUsbLockEnabled = false;
-        private UserSetting _settings;
         public UserSetting()
         {
             InitializeComponent();

@@ -273,20 +273,20 @@ namespace ClientTool.ViewModels
                 {
                     userControlActPost.ActPostState = 0;
                     userControlActPost.CertId = jObject["object"].ToString();
-                    userControlActPost.CretMsg = jObject["msg"].ToString();
+                    userControlActPost.CertMsg = jObject["msg"].ToString();
                     CertificatePage = userControlActPost;
                 }
                 else if (jObject["code"].ToString() == "111" || jObject["code"].ToString() == "112")
                 {
                     userControlActPost.CertId = jObject["object"].ToString();
-                    userControlActPost.CretMsg = "签章待延期";
+                    userControlActPost.CertMsg = "签章待延期";
                     userControlActPost.ActPostState = 2;
                     CertificatePage = userControlActPost;
                 }
                 else if (jObject["code"].ToString() == "115")
                 {
                     userControlActPost.ActPostState = 1;
-                    userControlActPost.CretMsg = jObject["msg"].ToString();
+                    userControlActPost.CertMsg = jObject["msg"].ToString();
                     userControlActPost.HtmlRet = htmlRet;
                     CertificatePage = userControlActPost;
                 }

@@ -17,7 +17,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
         public string HtmlRet { get; set; }
         public string CertId { get; set; }
         public int ActPostState { get; set; }
-        public string CretMsg { get; set; }
+        public string CertMsg { get; set; }
 
         public UserControlActPost()
         {
@@ -62,7 +62,7 @@ namespace ClientTool.Views.TabControl.AppCenterTab.CertificatePage
                     center.JumpControlNavigCommand.Execute(null);
                 }
             }
-            cretMsg.Text = CretMsg;
+            certMsg.Text = CertMsg;
         }
 
         private void cm_storeName_SelectionChanged(object sender, SelectionChangedEventArgs e)
